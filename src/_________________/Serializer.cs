@@ -1,0 +1,107 @@
+using System;
+using System.Linq;
+using System.Collections.Generic;
+using System.IO;
+
+namespace ТаблоКонфигуратор
+{
+    public class Serializer
+    {
+        private const string postfix = ": ";
+        private const string arrSep = " - ";
+
+        public void Write(TextWriter tw, object o)
+        {
+            var t = o.GetType();
+            var ps = t.GetProperties();
+
+            foreach (var p in ps)
+            {
+                if (p.GetValue(o, null).GetType().IsArray)
+                {
+                    tw.WriteLine(p.Name + postfix);
+                    tw.WriteLine(string.Join(Environment.NewLine, (object[])p.GetValue(o, null)));
+                }
+                else
+                    tw.WriteLine(p.Name + postfix + p.GetValue(o, null).ToString());
+            }
+        }
+
+        public object Read(TextReader tr, Type t)
+        {
+            var result = t.GetConstructor(Type.EmptyTypes).Invoke(null);
+
+            System.Reflection.PropertyInfo pi = null;
+
+            try
+            {
+                var lines = tr.ReadToEnd().Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                var list = new List<object>();
+                for (int i = 0; i < lines.Length; ++i)
+                {
+                    var l = lines[i];
+                    if (l.Contains(postfix))
+                    {
+                        if (list.Count > 0)
+                            pi.SetValue(result, Convert.ChangeType(list.ToArray(), pi.PropertyType), null);
+
+                        var S = l.Split(new[] { postfix }, StringSplitOptions.None);
+                        pi = t.GetProperty(S[0]);
+                        if (!pi.PropertyType.IsArray)
+                        {
+                            object obj = null;
+                            obj = Convert.ChangeType(S[1], pi.PropertyType);
+                            pi.SetValue(result, obj, null);
+                        }
+                    }
+                    else
+                    {
+                        if (pi.PropertyType.IsArray)
+                        {
+                            l = l.Remove(l.IndexOf("л"),1);
+
+                            int pos = l.IndexOfAny(new[] { '.', ',' });
+                            if (pos > -1)
+                            {
+                                l = l.Remove(pos, 1);
+                                l = l.Insert(pos, System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
+                            }
+
+                            var sl = l.Split(new[] { arrSep }, StringSplitOptions.None);
+                            var arrT = pi.PropertyType.GetElementType();
+                            
+                            var item = arrT.GetConstructor(Type.EmptyTypes).Invoke(null);
+                            var fs = item.GetType().GetProperties();
+
+                            var min = sl.Length > fs.Length ? fs.Length : sl.Length;
+
+                            for(int j = 0; j < min; j++)
+                            {
+                                object obj = null;
+                                obj = Convert.ChangeType(sl[j], fs[j].PropertyType);
+                                fs[j].SetValue(item, obj, null);
+                            }
+                            list.Add(item);
+                        }
+                    }
+                }
+                if(list.Count > 0)
+                {
+                    var arr = (object[])Array.CreateInstance(pi.PropertyType.GetElementType(), list.Count);
+                    list.CopyTo(arr);
+                    pi.SetValue(result, arr, null);
+                }
+                else
+                {
+                    throw new Exception("fmtErr");
+                }
+            }
+            catch
+            {
+                throw new Exception("fmtErr");
+            }
+
+            return result;
+        }
+    }
+}
