@@ -224,9 +224,9 @@ namespace Табло
 			} while (timeout.TotalMilliseconds <= this.readTimeOut);
 
 			pack = new byte[this.port.BytesToRead];
-			this.port.Read(pack, 0, pack.Length);
 			if (pack.Length == 0)
 				throw this.erTime;
+			this.port.Read(pack, 0, pack.Length);
 
 			if (pack[0] != (byte)START_BYTE)
 			{
@@ -252,7 +252,8 @@ namespace Табло
 
 		private void ClearStream()
 		{
-			this.port.ReadExisting();
+			if (this.port.BytesToRead > 0)
+				this.port.ReadExisting();
 		}
 
 		/// <summary>

@@ -1,45 +1,166 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
 namespace ТаблоКонфигуратор
 {
     partial class Form1
     {
-        /// <summary>
-        /// Обязательная переменная конструктора.
-        /// </summary>
-        private System.ComponentModel.IContainer components = null;
-
-        /// <summary>
-        /// Освободить все используемые ресурсы.
-        /// </summary>
-        /// <param name="disposing">истинно, если управляемый ресурс должен быть удален; иначе ложно.</param>
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && (components != null))
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
-        }
-
-        #region Код, автоматически созданный конструктором форм Windows Forms
-
-        /// <summary>
-        /// Требуемый метод для поддержки конструктора — не изменяйте
-        /// содержимое этого метода с помощью редактора кода.
-        /// </summary>
         private void InitializeComponent()
         {
+            this.portLabel = new Label();
+            this.portBox = new ComboBox();
+            this.speedLabel = new Label();
+            this.speedBox = new ComboBox();
+            this.connectButton = new Button();
+            this.versionLabel = new Label();
+            this.rateLabel = new Label();
+            this.addressLabel = new Label();
+            this.addressBox = new ComboBox();
+            this.grid = new DataGridView();
+            this.nColumn = new DataGridViewTextBoxColumn();
+            this.vColumn = new DataGridViewTextBoxColumn();
+            this.readButton = new Button();
+            this.writeButton = new Button();
+            this.removeButton = new Button();
+            this.removeAllButton = new Button();
+            this.rateButton = new Button();
+            this.progButton = new Button();
+            ((System.ComponentModel.ISupportInitialize)(this.grid)).BeginInit();
             this.SuspendLayout();
-            // 
-            // Form1
-            // 
-            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(520, 400);
+            this.portLabel.AutoSize = true;
+            this.portLabel.Location = new Point(12, 15);
+            this.portLabel.Name = "portLabel";
+            this.portLabel.Text = "Порт:";
+            this.portBox.Location = new Point(70, 12);
+            this.portBox.Name = "portBox";
+            this.portBox.Size = new Size(120, 21);
+            this.portBox.TabIndex = 0;
+            this.speedLabel.AutoSize = true;
+            this.speedLabel.Location = new Point(200, 15);
+            this.speedLabel.Name = "speedLabel";
+            this.speedLabel.Text = "Скорость:";
+            this.speedBox.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.speedBox.FormattingEnabled = true;
+            this.speedBox.Location = new Point(270, 12);
+            this.speedBox.Name = "speedBox";
+            this.speedBox.Size = new Size(90, 21);
+            this.speedBox.TabIndex = 1;
+            this.speedBox.Format += new ListControlConvertEventHandler(this.speedBox_Format);
+            this.connectButton.Location = new Point(370, 10);
+            this.connectButton.Name = "connectButton";
+            this.connectButton.Size = new Size(110, 25);
+            this.connectButton.TabIndex = 2;
+            this.connectButton.Text = "Подключить";
+            this.connectButton.Click += new EventHandler(this.connectButton_Click);
+            this.versionLabel.AutoSize = true;
+            this.versionLabel.Location = new Point(12, 45);
+            this.versionLabel.Name = "versionLabel";
+            this.versionLabel.Text = "Не подключено";
+            this.rateLabel.AutoSize = true;
+            this.rateLabel.Location = new Point(200, 45);
+            this.rateLabel.Name = "rateLabel";
+            this.rateLabel.Text = "";
+            this.addressLabel.AutoSize = true;
+            this.addressLabel.Location = new Point(12, 75);
+            this.addressLabel.Name = "addressLabel";
+            this.addressLabel.Text = "Адрес:";
+            this.addressBox.Location = new Point(70, 72);
+            this.addressBox.Name = "addressBox";
+            this.addressBox.Size = new Size(120, 21);
+            this.addressBox.TabIndex = 3;
+            this.grid.Columns.AddRange(new DataGridViewColumn[] {
+            this.nColumn,
+            this.vColumn});
+            this.grid.Location = new Point(12, 100);
+            this.grid.Name = "grid";
+            this.grid.Size = new Size(310, 290);
+            this.grid.TabIndex = 4;
+            this.nColumn.HeaderText = "N";
+            this.nColumn.Name = "nColumn";
+            this.vColumn.HeaderText = "V";
+            this.vColumn.Name = "vColumn";
+            this.readButton.Location = new Point(340, 100);
+            this.readButton.Name = "readButton";
+            this.readButton.Size = new Size(170, 25);
+            this.readButton.TabIndex = 5;
+            this.readButton.Text = "Прочитать";
+            this.readButton.Click += new EventHandler(this.readButton_Click);
+            this.writeButton.Location = new Point(340, 130);
+            this.writeButton.Name = "writeButton";
+            this.writeButton.Size = new Size(170, 25);
+            this.writeButton.TabIndex = 6;
+            this.writeButton.Text = "Записать";
+            this.writeButton.Click += new EventHandler(this.writeButton_Click);
+            this.removeButton.Location = new Point(340, 160);
+            this.removeButton.Name = "removeButton";
+            this.removeButton.Size = new Size(170, 25);
+            this.removeButton.TabIndex = 7;
+            this.removeButton.Text = "Удалить";
+            this.removeButton.Click += new EventHandler(this.removeButton_Click);
+            this.removeAllButton.Location = new Point(340, 190);
+            this.removeAllButton.Name = "removeAllButton";
+            this.removeAllButton.Size = new Size(170, 25);
+            this.removeAllButton.TabIndex = 8;
+            this.removeAllButton.Text = "Удалить все";
+            this.removeAllButton.Click += new EventHandler(this.removeAllButton_Click);
+            this.rateButton.Location = new Point(340, 220);
+            this.rateButton.Name = "rateButton";
+            this.rateButton.Size = new Size(170, 25);
+            this.rateButton.TabIndex = 9;
+            this.rateButton.Text = "Задать скорость";
+            this.rateButton.Click += new EventHandler(this.rateButton_Click);
+            this.progButton.Location = new Point(340, 250);
+            this.progButton.Name = "progButton";
+            this.progButton.Size = new Size(170, 25);
+            this.progButton.TabIndex = 10;
+            this.progButton.Text = "Режим программирования";
+            this.progButton.Click += new EventHandler(this.progButton_Click);
+            this.AutoScaleDimensions = new SizeF(6F, 13F);
+            this.AutoScaleMode = AutoScaleMode.Font;
+            this.ClientSize = new Size(525, 400);
+            this.Controls.Add(this.progButton);
+            this.Controls.Add(this.rateButton);
+            this.Controls.Add(this.removeAllButton);
+            this.Controls.Add(this.removeButton);
+            this.Controls.Add(this.writeButton);
+            this.Controls.Add(this.readButton);
+            this.Controls.Add(this.grid);
+            this.Controls.Add(this.addressBox);
+            this.Controls.Add(this.addressLabel);
+            this.Controls.Add(this.rateLabel);
+            this.Controls.Add(this.versionLabel);
+            this.Controls.Add(this.connectButton);
+            this.Controls.Add(this.speedBox);
+            this.Controls.Add(this.speedLabel);
+            this.Controls.Add(this.portBox);
+            this.Controls.Add(this.portLabel);
             this.Name = "Form1";
             this.Text = "ТаблоКонфигуратор";
+            this.FormClosed += new FormClosedEventHandler(this.Form1_FormClosed);
+            ((System.ComponentModel.ISupportInitialize)(this.grid)).EndInit();
             this.ResumeLayout(false);
+            this.PerformLayout();
         }
 
-        #endregion
+
+        private Label portLabel;
+        private ComboBox portBox;
+        private Label speedLabel;
+        private ComboBox speedBox;
+        private Button connectButton;
+        private Label versionLabel;
+        private Label rateLabel;
+        private Label addressLabel;
+        private ComboBox addressBox;
+        private DataGridView grid;
+        private DataGridViewTextBoxColumn nColumn;
+        private DataGridViewTextBoxColumn vColumn;
+        private Button readButton;
+        private Button writeButton;
+        private Button removeButton;
+        private Button removeAllButton;
+        private Button rateButton;
+        private Button progButton;
     }
 }
