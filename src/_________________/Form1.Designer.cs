@@ -26,6 +26,8 @@ namespace ТаблоКонфигуратор
             this.removeAllButton = new Button();
             this.rateButton = new Button();
             this.progButton = new Button();
+            this.openButton = new Button();
+            this.saveButton = new Button();
             ((System.ComponentModel.ISupportInitialize)(this.grid)).BeginInit();
             this.SuspendLayout();
             this.portLabel.AutoSize = true;
@@ -118,7 +120,21 @@ namespace ТаблоКонфигуратор
             this.progButton.Click += new EventHandler(this.progButton_Click);
             this.AutoScaleDimensions = new SizeF(6F, 13F);
             this.AutoScaleMode = AutoScaleMode.Font;
+            this.openButton.Location = new Point(340, 300);
+            this.openButton.Name = "openButton";
+            this.openButton.Size = new Size(170, 25);
+            this.openButton.TabIndex = 11;
+            this.openButton.Text = "Открыть файл...";
+            this.openButton.Click += new EventHandler(this.openButton_Click);
+            this.saveButton.Location = new Point(340, 330);
+            this.saveButton.Name = "saveButton";
+            this.saveButton.Size = new Size(170, 25);
+            this.saveButton.TabIndex = 12;
+            this.saveButton.Text = "Сохранить файл...";
+            this.saveButton.Click += new EventHandler(this.saveButton_Click);
             this.ClientSize = new Size(525, 400);
+            this.Controls.Add(this.saveButton);
+            this.Controls.Add(this.openButton);
             this.Controls.Add(this.progButton);
             this.Controls.Add(this.rateButton);
             this.Controls.Add(this.removeAllButton);
@@ -162,5 +178,7 @@ namespace ТаблоКонфигуратор
         private Button removeAllButton;
         private Button rateButton;
         private Button progButton;
+        private Button openButton;
+        private Button saveButton;
     }
 }

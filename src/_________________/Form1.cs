@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.IO.Ports;
 using System.Windows.Forms;
 using Табло;
@@ -53,13 +54,14 @@ namespace ТаблоКонфигуратор
             return byte.Parse(addressBox.Text);
         }
 
-        private TarTable GridTable()
+        private TarData GridData()
         {
-            var table = new TarTable();
+            var data = new TarData();
+            data.Адрес = Address();
             foreach (DataGridViewRow row in grid.Rows)
                 if (!row.IsNewRow)
-                    table.Add(new Tarpoint(Convert.ToUInt16(row.Cells[0].Value), Convert.ToUInt16(row.Cells[1].Value)));
-            return table;
+                    data.AddTarPoint(DateTime.Now, Convert.ToUInt16(row.Cells[0].Value), Convert.ToSingle(row.Cells[1].Value));
+            return data;
         }
 
         private void FillAddresses()
@@ -114,7 +116,13 @@ namespace ТаблоКонфигуратор
 
         private void writeButton_Click(object sender, EventArgs e)
         {
-            Run(() => Changed(Board().WriteTarTable(Address(), GridTable())));
+            Run(() =>
+            {
+                var table = new TarTable();
+                foreach (ТарЗначение val in GridData().ТарТаблица)
+                    table.Add(new Tarpoint(val.N, (UInt16)Math.Round(val.V)));
+                Changed(Board().WriteTarTable(Address(), table));
+            });
         }
 
         private void removeButton_Click(object sender, EventArgs e)
@@ -143,6 +151,41 @@ namespace ТаблоКонфигуратор
         private void progButton_Click(object sender, EventArgs e)
         {
             Run(() => Board().EnterProgMode());
+        }
+
+        private void openButton_Click(object sender, EventArgs e)
+        {
+            using (var dialog = new OpenFileDialog())
+                if (dialog.ShowDialog() == DialogResult.OK)
+                    Run(() =>
+                    {
+                        TarData data;
+                        try
+                        {
+                            using (var reader = new StreamReader(dialog.FileName))
+                                data = (TarData)new Serializer().Read(reader, typeof(TarData));
+                        }
+                        catch (Exception ex)
+                        {
+                            throw new Exception("Файл не является файлом тарировки", ex);
+                        }
+                        addressBox.Text = data.Адрес.ToString();
+                        grid.Rows.Clear();
+                        foreach (ТарЗначение val in data.ТарТаблица)
+                            grid.Rows.Add(val.N, val.V);
+                    });
+        }
+
+        private void saveButton_Click(object sender, EventArgs e)
+        {
+            using (var dialog = new SaveFileDialog())
+                if (dialog.ShowDialog() == DialogResult.OK)
+                    Run(() =>
+                    {
+                        TarData data = GridData();
+                        using (var writer = new StreamWriter(dialog.FileName))
+                            new Serializer().Write(writer, data);
+                    });
         }
 
         private void speedBox_Format(object sender, ListControlConvertEventArgs e)
