@@ -37,7 +37,7 @@ namespace ТаблоКонфигуратор
                 {
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                     wc.DownloadDataCompleted += Wc_DownloadDataCompleted;
-                    wc.DownloadDataAsync(new Uri("https://files.daltarex.com/tablo/installer/tablo.ver"));
+                    wc.DownloadDataAsync(new Uri(Settings.Default.updateUrl + "tablo.ver"));
                 }
             }
             catch { }
@@ -111,7 +111,7 @@ namespace ТаблоКонфигуратор
                         {
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             wc.DownloadFileCompleted += Wc_DownloadFileCompleted;
-                            wc.DownloadFileAsync(new Uri("https://files.daltarex.com/tablo/installer/tablo_installer.msi"),_path);
+                            wc.DownloadFileAsync(new Uri(Settings.Default.updateUrl + "tablo_installer.msi"),_path);
                         }
 
 

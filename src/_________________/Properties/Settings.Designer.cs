@@ -32,5 +32,14 @@ namespace ТаблоКонфигуратор.Properties {
                 this["firstBoot"] = value;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://files.daltarex.com/tablo/installer/")]
+        public string updateUrl {
+            get {
+                return ((string)(this["updateUrl"]));
+            }
+        }
     }
 }
