@@ -31,8 +31,7 @@ def answer(cmd, data, tables):
     if cmd == GET_TABLE:
         return b''.join(n.to_bytes(2, 'big') + v.to_bytes(2, 'big') for n, v in tables.get(data[0], []))
     if cmd == ADD_VALUE:
-        # N and V come as Tablo.WriteTarTable sends them: low byte first.
-        tables.setdefault(data[0], []).append((int.from_bytes(data[1:3], 'little'), int.from_bytes(data[3:5], 'little')))
+        tables.setdefault(data[0], []).append((int.from_bytes(data[1:3], 'big'), int.from_bytes(data[3:5], 'big')))
     elif cmd == REMOVE_TABLE:
         tables.pop(data[0], None)
     elif cmd == CLEAR_ALL:

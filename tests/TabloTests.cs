@@ -70,6 +70,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ATableOfSixtyFourPointsIsReadBack()
+        {
+            ushort[] points = Enumerable.Range(1, 128).Select(i => (ushort)(i * 300)).ToArray();
+            tablo.WriteTarTable(9, Table(points));
+
+            Assert.Equal(points, Points(tablo.ReadTarTable(9)));
+        }
+
+        [Fact]
         public void RemoveLeavesTheOtherTablesAndRemoveAllLeavesNone()
         {
             tablo.WriteTarTable(5, Table(1, 2));

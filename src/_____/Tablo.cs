@@ -115,16 +115,18 @@ namespace Табло
 			OperationResult rt;
 			List<byte> cmdData = new List<byte>();
 
-			// The old table is removed first so only the new points remain. The first rejected
-			// point stops the upload.
+			// The old table is removed first so only the new points remain. A rejected removal or
+			// the first rejected point stops the upload.
 			this.Write(CommandId.RemoveTarTable, new byte[] { adr });
 			rt = this.CheckStatus();
+			if (rt != OperationResult.Ok)
+				return rt;
 			foreach (Tarpoint pt in tarTable)
 			{
 				cmdData.Clear();
 				cmdData.Add(adr);
-				cmdData.AddRange(BitConverter.GetBytes(pt.N));
-				cmdData.AddRange(BitConverter.GetBytes(pt.V));
+				cmdData.AddRange(BitConverter.GetBytes(pt.N).Reverse());
+				cmdData.AddRange(BitConverter.GetBytes(pt.V).Reverse());
 				this.Write(CommandId.AddTarValue, cmdData.ToArray());
 				rt = this.CheckStatus();
 				if (rt != OperationResult.Ok)
@@ -264,7 +266,7 @@ namespace Табло
 		{
 			byte crc = 0;
 			byte i, data;
-			byte pos = 0;
+			int pos = 0;
 
 			while (len-- > 0)
 			{
