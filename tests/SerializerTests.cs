@@ -28,6 +28,15 @@ namespace Tests
                 read.ТарТаблица.Select(val => Tuple.Create(val.N, val.V)));
         }
 
+        [Fact]
+        public void AFileWithAPropertyAfterTheTableOpens()
+        {
+            var read = (TarData)new Serializer().Read(new StringReader("ТарТаблица: \n12:00 - 300 - 2л\nАдрес: 9\n"), typeof(TarData));
+
+            Assert.Equal(9, read.Адрес);
+            Assert.Equal(new[] { 300 }, read.ТарТаблица.Select(val => (int)val.N));
+        }
+
         [Theory]
         [InlineData("Это не файл тарировки")]
         [InlineData("Адрес: 5\nТарТаблица: \n")]

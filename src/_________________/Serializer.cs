@@ -37,13 +37,20 @@ namespace ТаблоКонфигуратор
             {
                 var lines = tr.ReadToEnd().Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                 var list = new List<object>();
+                bool arrayRead = false;
                 for (int i = 0; i < lines.Length; ++i)
                 {
                     var l = lines[i];
                     if (l.Contains(postfix))
                     {
                         if (list.Count > 0)
-                            pi.SetValue(result, Convert.ChangeType(list.ToArray(), pi.PropertyType), null);
+                        {
+                            var items = (object[])Array.CreateInstance(pi.PropertyType.GetElementType(), list.Count);
+                            list.CopyTo(items);
+                            pi.SetValue(result, items, null);
+                            list.Clear();
+                            arrayRead = true;
+                        }
 
                         var S = l.Split(new[] { postfix }, StringSplitOptions.None);
                         pi = t.GetProperty(S[0]);
@@ -91,7 +98,7 @@ namespace ТаблоКонфигуратор
                     list.CopyTo(arr);
                     pi.SetValue(result, arr, null);
                 }
-                else
+                else if (!arrayRead)
                 {
                     throw new Exception("fmtErr");
                 }
