@@ -5,10 +5,10 @@
 set -e
 cd "$(dirname "$0")/.."
 gcc -shared -fPIC -o stubs/modemlines.so stubs/modemlines.c -ldl
-dotnet build src/_________________
-cp stubs/ТаблоКонфигуратор.exe.config src/_________________/bin/Debug/net48/
+dotnet build src/ТаблоКонфигуратор
+cp stubs/ТаблоКонфигуратор.exe.config src/ТаблоКонфигуратор/bin/Debug/net48/
 python3 stubs/board.py /tmp/tablo &
 python3 -m http.server 8765 --bind 127.0.0.1 --directory stubs/update &
 trap 'kill $(jobs -p)' EXIT
 echo "Табло-заглушка: введите порт /tmp/tablo"
-LD_PRELOAD=$PWD/stubs/modemlines.so mono src/_________________/bin/Debug/net48/ТаблоКонфигуратор.exe
+LD_PRELOAD=$PWD/stubs/modemlines.so mono src/ТаблоКонфигуратор/bin/Debug/net48/ТаблоКонфигуратор.exe
