@@ -20,7 +20,7 @@ namespace Табло
 			Reprogram = 0x11,
 			GetVersion = 0x12
 		};
-		private const byte START_BYTE = (byte)36;
+		private const byte START_BYTE = 36;
 		private CommandId lastCmd = new CommandId();
 		private SerialPort port;
 		private bool disposed = false;
@@ -230,7 +230,7 @@ namespace Табло
 				throw this.erTime;
 			this.port.Read(pack, 0, pack.Length);
 
-			if (pack[0] != (byte)START_BYTE)
+			if (pack[0] != START_BYTE)
 			{
 				this.ClearStream();
 				throw this.erHead;
