@@ -52,13 +52,11 @@ namespace ТаблоКонфигуратор
                             arrayRead = true;
                         }
 
-                        var S = l.Split(new[] { postfix }, StringSplitOptions.None);
-                        pi = t.GetProperty(S[0]);
+                        var parts = l.Split(new[] { postfix }, StringSplitOptions.None);
+                        pi = t.GetProperty(parts[0]);
                         if (!pi.PropertyType.IsArray)
                         {
-                            object obj = null;
-                            obj = Convert.ChangeType(S[1], pi.PropertyType);
-                            pi.SetValue(result, obj, null);
+                            pi.SetValue(result, Convert.ChangeType(parts[1], pi.PropertyType), null);
                         }
                     }
                     else
@@ -84,9 +82,7 @@ namespace ТаблоКонфигуратор
 
                             for(int j = 0; j < min; j++)
                             {
-                                object obj = null;
-                                obj = Convert.ChangeType(sl[j], fs[j].PropertyType);
-                                fs[j].SetValue(item, obj, null);
+                                fs[j].SetValue(item, Convert.ChangeType(sl[j], fs[j].PropertyType), null);
                             }
                             list.Add(item);
                         }
